@@ -17,7 +17,7 @@ static int Foreground(intptr_t handle)
     char line[512];
     const char *path = getenv("STUB_DESKTOP");
     FILE *file = path ? fopen(path, "r") : NULL;
-    window.hwnd = 0;
+    window.hwnd = window.fields = 0;
     while (file && fgets(line, sizeof line, file))
     {
         int fields = sscanf(line, "window %ld %u %d %d %d %d %d %d %d", &window.hwnd, &window.pid, &window.left, &window.top,
