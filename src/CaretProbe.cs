@@ -51,10 +51,10 @@ internal class CaretProbe
                     && LogicalToPhysicalPointForPerMonitorDPI(gui.hwndCaret, ref topLeft)
                     && LogicalToPhysicalPointForPerMonitorDPI(gui.hwndCaret, ref bottomRight))
                 {
-                    string logicalBounds = Bounds(topLeft.X, topLeft.Y, bottomRight.X - topLeft.X, bottomRight.Y - topLeft.Y);
+                    string physicalBounds = Bounds(topLeft.X, topLeft.Y, bottomRight.X - topLeft.X, bottomRight.Y - topLeft.Y);
                     // If focus moved to another window during the conversion, the rectangle
                     // belongs to a stale window, so the UI Automation path is tried instead.
-                    if (logicalBounds != "null" && GetForegroundWindow() == window) return logicalBounds;
+                    if (physicalBounds != "null" && GetForegroundWindow() == window) return physicalBounds;
                 }
             }
             finally { SetThreadDpiAwarenessContext(originalDpi); }
